@@ -1,0 +1,7 @@
+namespace Lanravia.PermissionsLogType
+{
+    public enum IPRedirectListLogType
+    {
+        IPRedirectListList = 3,
+    }
+}

@@ -9,7 +9,7 @@ namespace Lanravia
 {
     public class IPDataHelper
     {
-        static DatabaseReader reader = new DatabaseReader(HttpContext.Current.Server.MapPath("~/App_Data/Country.mmdb"), FileAccessMode.Memory);
+        static DatabaseReader reader = new DatabaseReader(HttpContext.Current.Server.MapPath("~/App_Data/Country.mmdb"), FileAccessMode.MemoryMapped);
         /// <summary>
         /// 将IP转换为国家地区信息
         /// </summary>

@@ -62,7 +62,7 @@ namespace Lanravia.BLL
             return grid;
         }
 
-        public static FormValidator GetFormValidator(string groupName)
+        public static FormValidator GetFormValidator(string groupName = "1")
         {
             return SimpleFormValidator("基本信息", Command + "GetFormValidator")
                     .SetGroup(groupName)
@@ -373,7 +373,7 @@ namespace Lanravia.BLL
 
             var model = GetAllList(0, li => idlist.Contains(li.ID));
 
-            if (model != null && model.Count > 0)
+            if (model == null || model.Count != idlist.Count)
             {
                 re.Set(false, 7001, "部分信息已更改，请刷新后再试！");
                 return re;

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Lanravia.Global" Language="C#" %>

@@ -202,12 +202,13 @@ namespace Lanravia
     public class HomeController : Controller
     {
         /// <summary>
-        /// 按设置 IPRedirectRouter 指定的跳转器跳转
+        /// 设置 IPRedirectRouter 指定的跳转器
         /// </summary>
+        static readonly Lazy<IIPRedirectRouter> router = new Lazy<IIPRedirectRouter>(() => MyExtensions.BinInstances<IIPRedirectRouter>().First(m => m.GetType().Name == MyExtensions.Setting("IPRedirectRouter")));
+
         public ActionResult Index()
         {
-            string name = MyExtensions.Setting("IPRedirectRouter");
-            return Redirect(MyExtensions.BinInstances<IIPRedirectRouter>().First(m => m.GetType().Name == name).GetIPRedirectUrl());
+            return Redirect(router.Value.GetIPRedirectUrl());
         }
     }
     #endregion

@@ -1,9 +1,7 @@
 using Lanravia.Models;
 using Lanravia.MySystemData;
-using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Linq.Expressions;
 
 namespace Lanravia.DAL
 {
@@ -32,16 +30,16 @@ namespace Lanravia.DAL
         public static Dictionary<string, bool> GetDataColumn()
         {
             return new Dictionary<string, bool>()
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.ID), true)
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.Title))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.IsoCodes))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.RedirectUrl))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.Status))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.SortTime))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.AddTime))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.AddIp))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.LastTime))
-                .AddProperty((Expression<Func<Models.IPRedirectList, object>>)(m => m.LastIp));
+                .AddProperty<Models.IPRedirectList>(m => m.ID, true)
+                .AddProperty<Models.IPRedirectList>(m => m.Title)
+                .AddProperty<Models.IPRedirectList>(m => m.IsoCodes)
+                .AddProperty<Models.IPRedirectList>(m => m.RedirectUrl)
+                .AddProperty<Models.IPRedirectList>(m => m.Status)
+                .AddProperty<Models.IPRedirectList>(m => m.SortTime)
+                .AddProperty<Models.IPRedirectList>(m => m.AddTime)
+                .AddProperty<Models.IPRedirectList>(m => m.AddIp)
+                .AddProperty<Models.IPRedirectList>(m => m.LastTime)
+                .AddProperty<Models.IPRedirectList>(m => m.LastIp);
         }
         public static long Insert(Models.IPRedirectList model)
         {
@@ -70,15 +68,15 @@ namespace Lanravia.DAL
 
         public static bool DeletebyId(long id)
         {
-            return WriteContext.DeleteEntity((Expression<Func<Models.IPRedirectList, bool>>)(model => model.ID == id));
+            return WriteContext.DeleteEntity(model => model.ID == id);
         }
         public static bool DeleteList(IList<long> idlist)
         {
-            return WriteContext.DeleteEntity((Expression<Func<Models.IPRedirectList, bool>>)(model => idlist.Contains(model.ID)));
+            return WriteContext.DeleteEntity(model => idlist.Contains(model.ID));
         }
         public static Models.IPRedirectList GetModelbyId(long Id)
         {
-            IList<Models.IPRedirectList> dt = GetAllList(1, (Expression<Func<Models.IPRedirectList, bool>>)(model => model.ID == Id), (Expression<Func<Models.IPRedirectList, object>>)(model => model.ID));
+            IList<Models.IPRedirectList> dt = GetAllList(1, model => model.ID == Id, model => model.ID);
             if (dt != null && dt.Count > 0)
             {
                 return dt[0];

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace Lanravia.PermissionsLogType
 {
@@ -15,7 +14,7 @@ namespace Lanravia.PermissionsLogType
         {
             var dic = new MyDictionary<string, string>();
 
-            ((Dictionary<string, string>)dic).Add(IPRedirectListLogType.IPRedirectListList.ToString(), "IP跳转管理");
+            dic.Add(IPRedirectListLogType.IPRedirectListList.ToString(), "IP跳转管理");
 
             return dic;
         }

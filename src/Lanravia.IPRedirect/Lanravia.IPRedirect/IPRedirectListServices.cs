@@ -17,7 +17,7 @@ namespace Lanravia.DAL
             builder.Entity<Models.IPRedirectList>().HasKey(m => m.ID);
             builder.Entity<Models.IPRedirectList>().Property(m => m.ID).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired();
             builder.Entity<Models.IPRedirectList>().Property(m => m.Title).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasMaxLength(200).HasDefaultValue(string.Empty, ColumnType_LimitText);
-            builder.Entity<Models.IPRedirectList>().Property(m => m.IsoCodes).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasMaxLength(1000).HasDefaultValue(string.Empty, ColumnType_LimitText);
+            builder.Entity<Models.IPRedirectList>().Property(m => m.IsoCodes).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasMaxLength(BLL.IPRedirectListManager.MaxIsoCodeLength).HasDefaultValue(string.Empty, ColumnType_LimitText);
             builder.Entity<Models.IPRedirectList>().Property(m => m.RedirectUrl).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasMaxLength(200).HasDefaultValue(string.Empty, ColumnType_LimitText);
             builder.Entity<Models.IPRedirectList>().Property(m => m.Status).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasDefaultValue(false);
             builder.Entity<Models.IPRedirectList>().Property(m => m.SortTime).IsUnicode(MyDataHelperAbstract.IsUnicode).IsRequired().HasDefaultValue(TimeHelper.Now, ColumnType_DateTime);
